@@ -23,26 +23,17 @@ namespace Rendario.Applications.Licensing.Stubs {
         }
 
         /// <summary>
-        /// Starts listening on the given port and answers requests in the background until the listener is stopped.
+        /// Starts listening on the given port and answers requests in the background.
         /// </summary>
-        public static HttpListener Start(int port) {
+        public static void Start(int port) {
             var listener = new HttpListener();
             listener.Prefixes.Add(string.Format("http://localhost:{0}/LicenseService/", port));
             listener.Start();
             new Thread(() => {
-                while (listener.IsListening) {
-                    HttpListenerContext context;
-                    try {
-                        context = listener.GetContext();
-                    } catch (HttpListenerException) {
-                        return;
-                    } catch (ObjectDisposedException) {
-                        return;
-                    }
-                    Answer(context);
+                while (true) {
+                    Answer(listener.GetContext());
                 }
             }) { IsBackground = true }.Start();
-            return listener;
         }
 
         static void Answer(HttpListenerContext context) {
@@ -50,10 +41,6 @@ namespace Rendario.Applications.Licensing.Stubs {
                 XElement request;
                 using (var reader = new StreamReader(context.Request.InputStream)) {
                     request = XDocument.Parse(reader.ReadToEnd()).Descendants(Tempuri + "IsLicensed").FirstOrDefault();
-                }
-                if (request == null) {
-                    context.Response.StatusCode = 400;
-                    return;
                 }
                 Console.WriteLine("{0}, {1}, {2}: refused", (string)request.Element(Tempuri + "productId"), (string)request.Element(Tempuri + "applicationName"), (string)request.Element(Tempuri + "machineName"));
 
